@@ -4,6 +4,8 @@ using MelonLoader;
 using UnityEngine;
 using WoodKit;
 
+[assembly: MelonInfo(typeof(HomeBarMod.BarCore), "Home Bar", "1.0.0", null)]
+
 namespace HomeBarMod;
 
 // Home Bar, built on Wood Kit. The bar is sold at the hardware stores. Fortify Your
