@@ -104,10 +104,11 @@ public class JobTests
         Assert.True(HomeBar.Sitting);
         Assert.Matches("^R: pour a .+ · E: stand up$", GUI.Drawn.Single());
         Run("F", "R");
-        Assert.Equal((1, 55f), DrinksAndHealth);
         Assert.NotNull(Bar);
         Run("E");
         Assert.False(HomeBar.Sitting);
+        // The E that stood the player up poured nothing.
+        Assert.Equal((1, 55f), DrinksAndHealth);
     }
 
     [Fact]
