@@ -43,7 +43,7 @@ internal static class HomeBar
         Player.Local.Health.RecoverHealth(5f);
     }
 
-    // Keeps the sitting player on the seat and returns the sitting hint, or null when not sitting.
+    // Keeps the player on the seat; returns the sitting hint, or null when not sitting.
     public static string UpdateSitting()
     {
         // The E that sat the player down doesn't also stand them up.

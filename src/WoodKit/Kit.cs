@@ -12,7 +12,7 @@ namespace WoodKit;
 internal static class Kit
 {
     public static Func<float> PriceMultiplier = () => 1f;
-    // By item id; called with the placed root and the hit when E is pressed on one.
+    // By item id: called on E with the placed root and the hit.
     public static readonly Dictionary<string, Func<GameObject, RaycastHit, bool>> Use = new Dictionary<string, Func<GameObject, RaycastHit, bool>>();
     public static Func<bool> Busy = () => false;
     public static Func<GameObject, bool> CanPickUp = p => true;
