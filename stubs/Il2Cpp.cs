@@ -21,7 +21,6 @@ namespace Il2CppScheduleOne.Instancing
     public class InstanceObjectData
     {
         public string Id;
-        // x, y, z and scale, four floats per instance.
         public Texture2D PositionData;
         public int InstanceCount;
     }
