@@ -100,7 +100,7 @@ internal static class BarModels
     private static void AddPointLight(Transform t, string name, Vector3 local, float range, float intensity, Color color) => Models.AddPointLight(t, name, local, range, intensity, color);
     private static void AddBoxCollider(GameObject go, Vector3 c, Vector3 s) => Models.AddBoxCollider(go, c, s);
     private static void NavBlock(GameObject go, Vector3 c, Vector3 s) => Models.NavBlock(go, c, s);
-    private static GameObject P(Transform t, PrimitiveType type, Vector3 pos, Vector3 scale, Material m, Vector3? euler = null, bool collider = false, string name = null)
+    private static GameObject Prim(Transform t, PrimitiveType type, Vector3 pos, Vector3 scale, Material m, Vector3? euler = null, bool collider = false, string name = null)
     {
         var g = Models.Prim(type, t, pos, scale, m, euler, collider);
         if (name != null) g.name = name;
@@ -124,16 +124,16 @@ internal static class BarModels
         Material mirror = Mat("bar_mirror", new Color(0.20f, 0.22f, 0.24f), 1f, 0.97f);
         Material shelfGlass = Mat("bar_shelfglass", new Color(0.7f, 0.85f, 0.9f), 0.1f, 0.95f);
         // Counter body, bar top, wood panels, glow strip and brass foot rail
-        P(t, PrimitiveType.Cube, new Vector3(0, 0.52f, 0), new Vector3(2.40f, 1.04f, 0.55f), walnut, null, false, "Counter");
-        P(t, PrimitiveType.Cube, new Vector3(0, 1.07f, -0.05f), new Vector3(2.52f, 0.06f, 0.72f), top, null, false, "BarTop");
+        Prim(t, PrimitiveType.Cube, new Vector3(0, 0.52f, 0), new Vector3(2.40f, 1.04f, 0.55f), walnut, null, false, "Counter");
+        Prim(t, PrimitiveType.Cube, new Vector3(0, 1.07f, -0.05f), new Vector3(2.52f, 0.06f, 0.72f), top, null, false, "BarTop");
         // Panels sit at x -1.0, -0.6, -0.2, 0.2, 0.6 and 1.0.
-        for (int px = 0; px < 6; px++) { P(t, PrimitiveType.Cube, new Vector3(-1.0f + px * 0.4f, 0.55f, -0.28f), new Vector3(0.30f, 0.78f, 0.015f), panel, null, false, "Panel"); }
-        P(t, PrimitiveType.Cube, new Vector3(0, 1.02f, -0.36f), new Vector3(2.40f, 0.015f, 0.02f), glow, null, false, "BarGlow");
+        for (int px = 0; px < 6; px++) { Prim(t, PrimitiveType.Cube, new Vector3(-1.0f + px * 0.4f, 0.55f, -0.28f), new Vector3(0.30f, 0.78f, 0.015f), panel, null, false, "Panel"); }
+        Prim(t, PrimitiveType.Cube, new Vector3(0, 1.02f, -0.36f), new Vector3(2.40f, 0.015f, 0.02f), glow, null, false, "BarGlow");
         // A scale of 1.2 on the two-unit cylinder makes the rail 2.4 long, and the 90 degree turn
         // about z lays it along x.
-        P(t, PrimitiveType.Cylinder, new Vector3(0, 0.20f, -0.44f), new Vector3(0.05f, 1.2f, 0.05f), brass, new Vector3(0, 0, 90), false, "FootRail");
+        Prim(t, PrimitiveType.Cylinder, new Vector3(0, 0.20f, -0.44f), new Vector3(0.05f, 1.2f, 0.05f), brass, new Vector3(0, 0, 90), false, "FootRail");
         foreach (float fx in new[] { -1.05f, 0f, 1.05f })
-        { P(t, PrimitiveType.Cube, new Vector3(fx, 0.20f, -0.36f), new Vector3(0.03f, 0.03f, 0.16f), brass); }
+        { Prim(t, PrimitiveType.Cube, new Vector3(fx, 0.20f, -0.36f), new Vector3(0.03f, 0.03f, 0.16f), brass); }
 
         // Three stools in front of the counter, seat around y 0.75.
         for (int si = 0; si < BarStools.Length; si++)
@@ -141,21 +141,21 @@ internal static class BarModels
             Vector3 so = BarStools[si];
             Transform st = new GameObject("Stool_" + si).transform;
             st.SetParent(t, false); st.localPosition = so;
-            P(st, PrimitiveType.Cylinder, new Vector3(0, 0.015f, 0), new Vector3(0.36f, 0.015f, 0.36f), chrome);
-            P(st, PrimitiveType.Cylinder, new Vector3(0, 0.37f, 0), new Vector3(0.06f, 0.35f, 0.06f), chrome);
-            P(st, PrimitiveType.Cylinder, new Vector3(0, 0.30f, 0), new Vector3(0.32f, 0.01f, 0.32f), chrome);
+            Prim(st, PrimitiveType.Cylinder, new Vector3(0, 0.015f, 0), new Vector3(0.36f, 0.015f, 0.36f), chrome);
+            Prim(st, PrimitiveType.Cylinder, new Vector3(0, 0.37f, 0), new Vector3(0.06f, 0.35f, 0.06f), chrome);
+            Prim(st, PrimitiveType.Cylinder, new Vector3(0, 0.30f, 0), new Vector3(0.32f, 0.01f, 0.32f), chrome);
             // Only the seat has a collider. Its top is at 0.79 (0.74 plus half of 0.1).
-            P(st, PrimitiveType.Cylinder, new Vector3(0, 0.74f, 0), new Vector3(0.40f, 0.05f, 0.40f), leather, null, true, "StoolSeat");
+            Prim(st, PrimitiveType.Cylinder, new Vector3(0, 0.74f, 0), new Vector3(0.40f, 0.05f, 0.40f), leather, null, true, "StoolSeat");
         }
 
         // The back bar: a cabinet, a mirror and three rows of bottles, two on lit glass shelves.
         float backZ = 1.15f;
-        P(t, PrimitiveType.Cube, new Vector3(0f, 0.45f, backZ), new Vector3(2.40f, 0.90f, 0.45f), walnut, null, false, "BackCabinet");
-        P(t, PrimitiveType.Cube, new Vector3(0f, 0.92f, backZ), new Vector3(2.46f, 0.04f, 0.50f), top, null, false, null);
-        P(t, PrimitiveType.Cube, new Vector3(0f, 1.60f, backZ + 0.20f), new Vector3(2.40f, 1.30f, 0.03f), mirror, null, false, "BackMirror");
-        P(t, PrimitiveType.Cube, new Vector3(0f, 2.28f, backZ + 0.08f), new Vector3(2.50f, 0.08f, 0.3f), walnut, null, false, "Crown");
+        Prim(t, PrimitiveType.Cube, new Vector3(0f, 0.45f, backZ), new Vector3(2.40f, 0.90f, 0.45f), walnut, null, false, "BackCabinet");
+        Prim(t, PrimitiveType.Cube, new Vector3(0f, 0.92f, backZ), new Vector3(2.46f, 0.04f, 0.50f), top, null, false, null);
+        Prim(t, PrimitiveType.Cube, new Vector3(0f, 1.60f, backZ + 0.20f), new Vector3(2.40f, 1.30f, 0.03f), mirror, null, false, "BackMirror");
+        Prim(t, PrimitiveType.Cube, new Vector3(0f, 2.28f, backZ + 0.08f), new Vector3(2.50f, 0.08f, 0.3f), walnut, null, false, "Crown");
         foreach (int sx in new[] { -1, 1 })
-        { P(t, PrimitiveType.Cube, new Vector3(sx * 1.22f, 1.60f, backZ + 0.08f), new Vector3(0.06f, 1.40f, 0.30f), walnut); }
+        { Prim(t, PrimitiveType.Cube, new Vector3(sx * 1.22f, 1.60f, backZ + 0.08f), new Vector3(0.06f, 1.40f, 0.30f), walnut); }
         Material[] liqMats =
         {
             Mat("bar_b_amber", new Color(0.6f, 0.3f, 0.06f), 0.1f, 0.9f),
@@ -175,9 +175,9 @@ internal static class BarModels
             // higher rows get a glass shelf and an LED strip.
             if (shelfY > 1.0f)
             {
-                P(t, PrimitiveType.Cube, new Vector3(0, shelfY - 0.015f, backZ + 0.07f),
+                Prim(t, PrimitiveType.Cube, new Vector3(0, shelfY - 0.015f, backZ + 0.07f),
                     new Vector3(2.36f, 0.02f, 0.26f), shelfGlass, null, false, "Shelf");
-                P(t, PrimitiveType.Cube, new Vector3(0, shelfY - 0.035f, backZ - 0.04f),
+                Prim(t, PrimitiveType.Cube, new Vector3(0, shelfY - 0.035f, backZ - 0.04f),
                     new Vector3(2.30f, 0.012f, 0.012f), ledSim, null, false, "ShelfLed");
             }
             // Steps of 0.135 from -1.08 give up to 17 bottles a row. Whether the one at 1.08 is
@@ -191,12 +191,12 @@ internal static class BarModels
                 Vector3 bp = new Vector3(bx, shelfY, backZ + 0.07f + ((float)shelfRandom.NextDouble() - 0.5f) * 0.06f);
                 // Unity's cylinder is two units tall, so a y scale of h/2 gives height h, and
                 // centring it at h/2 puts the base on the shelf.
-                P(t, PrimitiveType.Cylinder, bp + new Vector3(0, h * 0.5f, 0),
+                Prim(t, PrimitiveType.Cylinder, bp + new Vector3(0, h * 0.5f, 0),
                     new Vector3(r, h * 0.5f, r), liq);
                 // The neck spans h to h + 0.09, and the cap sits on top of it.
-                P(t, PrimitiveType.Cylinder, bp + new Vector3(0, h + 0.045f, 0),
+                Prim(t, PrimitiveType.Cylinder, bp + new Vector3(0, h + 0.045f, 0),
                     new Vector3(0.026f, 0.045f, 0.026f), liq);
-                P(t, PrimitiveType.Cylinder, bp + new Vector3(0, h + 0.095f, 0),
+                Prim(t, PrimitiveType.Cylinder, bp + new Vector3(0, h + 0.095f, 0),
                     new Vector3(0.03f, 0.008f, 0.03f), capMat);
             }
         }
@@ -231,13 +231,13 @@ internal static class BarModels
         }
         float height = beer ? 0.16f : 0.09f;
         float radius = beer ? 0.080f : 0.075f;
-        P(root.transform, PrimitiveType.Cylinder, new Vector3(0, 0.004f, 0), new Vector3(radius, 0.004f, radius), glass);
-        P(root.transform, PrimitiveType.Cylinder, new Vector3(0, height * 0.45f, 0), new Vector3(radius * 0.9f, height * 0.42f, radius * 0.9f), liquidMat);
-        P(root.transform, PrimitiveType.Cylinder, new Vector3(0, height * 0.50f, 0), new Vector3(radius, height * 0.50f, radius),
+        Prim(root.transform, PrimitiveType.Cylinder, new Vector3(0, 0.004f, 0), new Vector3(radius, 0.004f, radius), glass);
+        Prim(root.transform, PrimitiveType.Cylinder, new Vector3(0, height * 0.45f, 0), new Vector3(radius * 0.9f, height * 0.42f, radius * 0.9f), liquidMat);
+        Prim(root.transform, PrimitiveType.Cylinder, new Vector3(0, height * 0.50f, 0), new Vector3(radius, height * 0.50f, radius),
             Mat("bar_glass_shell", new Color(0.8f, 0.9f, 0.95f), 0.2f, 0.98f));
         if (beer)
         {
-            P(root.transform, PrimitiveType.Cylinder, new Vector3(0, height * 0.9f, 0), new Vector3(radius * 0.92f, 0.012f, radius * 0.92f),
+            Prim(root.transform, PrimitiveType.Cylinder, new Vector3(0, height * 0.9f, 0), new Vector3(radius * 0.92f, 0.012f, radius * 0.92f),
                 Mat("bar_foam", new Color(0.97f, 0.95f, 0.88f), 0f, 0.3f));
         }
         return root;
