@@ -138,9 +138,8 @@ internal static class BarModels
         // Three stools in front of the counter, seat around y 0.75.
         for (int si = 0; si < BarStools.Length; si++)
         {
-            Vector3 so = BarStools[si];
             Transform st = new GameObject("Stool_" + si).transform;
-            st.SetParent(t, false); st.localPosition = so;
+            st.SetParent(t, false); st.localPosition = BarStools[si];
             Prim(st, PrimitiveType.Cylinder, new Vector3(0, 0.015f, 0), new Vector3(0.36f, 0.015f, 0.36f), chrome);
             Prim(st, PrimitiveType.Cylinder, new Vector3(0, 0.37f, 0), new Vector3(0.06f, 0.35f, 0.06f), chrome);
             Prim(st, PrimitiveType.Cylinder, new Vector3(0, 0.30f, 0), new Vector3(0.32f, 0.01f, 0.32f), chrome);
