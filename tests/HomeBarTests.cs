@@ -16,7 +16,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class JobTests
+public class HomeBarTests
 {
     private readonly StringWriter _log = new StringWriter();
     private static GameObject Bar => GameObject.Scene.FirstOrDefault(g => g.name == "BAR_HomeBar");
